@@ -13,10 +13,10 @@ namespace Seltefen.App.Services;
 ///   1. <c>GET /api/strategies</c> — owner's settings + carts.
 ///   2. For each enabled strategy whose <c>IsPaidAndRunning</c> is true, for each source:
 ///        a. Scrape one batch of vacancy cards from the HH search page.
-///        b. In <see cref="StartMode.FromBeginning"/> mode while the seed pass is pending,
+///        b. In <see cref="StartMode.OnlyNew"/> mode while the seed pass is pending,
 ///           send the cards to the server as ignored and move on to the next source.
 ///        c. Otherwise <c>POST /api/strategies/{id}/check-batch</c> with the cards.
-///        d. For each returned vacancy classified <see cref="VacancyAction.Apply"/>:
+///        d. For each returned vacancy classified <see cref="VacancyAction.Process"/>:
 ///           - Reserve a daily slot with the server.
 ///           - Hand off to <see cref="HhResponder"/> to do the actual click + letter.
 ///           - Confirm the final HH status with the server.
@@ -144,7 +144,7 @@ public sealed class StrategyRunner : BackgroundService
         // One browser context serves every source and every apply of this strategy.
         var context = await _hh.AcquireContextAsync(ct);
 
-        // Worked once per strategy. For example, Fast gives 8 s, so 10 applies add about 80 s of
+        // Worked once per strategy. For example, Aggressive gives 8 s, so 10 applies add about 80 s of
         // pauses.
         var betweenAppliesDelay = DelayForIntensity(s.Intensity);
         foreach (var src in s.Sources)
@@ -155,8 +155,8 @@ public sealed class StrategyRunner : BackgroundService
             // below.
             if (cards.Count == 0) continue;
 
-            // FromBeginning + seed pending: ignore-only so we don't apply to historical jobs.
-            if (s.StartMode == StartMode.FromBeginning && s.SeedCompletedAt is null)
+            // OnlyNew + seed pending: ignore-only so we don't apply to historical jobs.
+            if (s.StartMode == StartMode.OnlyNew && s.SeedCompletedAt is null)
             {
                 _log.LogInformation("Seed pass for strategy {Id}: {Count} vacancies → ignore",
                     s.Id, cards.Count);
@@ -167,7 +167,7 @@ public sealed class StrategyRunner : BackgroundService
                 continue;
             }
 
-            // The server decides the action per vacancy; only its Apply decisions lead to a
+            // The server decides the action per vacancy; only its Process decisions lead to a
             // response.
             var batchResult = await _api.CheckVacanciesBatchAsync(s.Id, cards, ct);
 
@@ -178,9 +178,9 @@ public sealed class StrategyRunner : BackgroundService
             {
                 ct.ThrowIfCancellationRequested();
 
-                // Skip anything that isn't Apply, has no resume to send, or whose card isn't in
+                // Skip anything that isn't Process, has no resume to send, or whose card isn't in
                 // this batch.
-                if (decision.Action != VacancyAction.Apply) continue;
+                if (decision.Action != VacancyAction.Process) continue;
                 if (decision.ResumeId is null) continue;
                 if (!byId.TryGetValue(decision.VacancyId, out var card)) continue;
 
@@ -194,7 +194,7 @@ public sealed class StrategyRunner : BackgroundService
         }
 
         // Mark this strategy's seed pass as complete once every source has been ignored.
-        if (s.StartMode == StartMode.FromBeginning && s.SeedCompletedAt is null)
+        if (s.StartMode == StartMode.OnlyNew && s.SeedCompletedAt is null)
         {
             // If this call fails the seed stays pending, so the next tick runs the ignore-only
             // pass again.
@@ -277,8 +277,8 @@ public sealed class StrategyRunner : BackgroundService
             _log.LogWarning(ex, "confirm_applied failed for intent {IntentId}", intent.IntentId);
         }
 
-        // Thrown after the confirm so the server still records LimitReached for this intent.
-        if (result.Outcome == ResponseOutcome.LimitReached)
+        // Thrown after the confirm so the server still records HhLimit for this intent.
+        if (result.Outcome == ResponseOutcome.HhLimit)
         {
             // HH says we've hit the daily cap — stop processing this strategy's pending
             // batch so we don't burn through the rest with guaranteed failures.
@@ -287,17 +287,17 @@ public sealed class StrategyRunner : BackgroundService
     }
 
     /// <summary>
-    /// AccountDropped and any outcome not listed are reported to the server as Error.
+    /// CaptchaRequired and any outcome not listed are reported to the server as Error.
     /// </summary>
     private static ApplyStatus MapOutcome(ResponseOutcome o) => o switch
     {
         ResponseOutcome.Applied => ApplyStatus.Applied,
-        ResponseOutcome.Already => ApplyStatus.AlreadyResponded,
-        ResponseOutcome.QuestionnaireRequired => ApplyStatus.Questionnaire,
-        ResponseOutcome.VacancyClosed => ApplyStatus.VacancyClosed,
-        ResponseOutcome.VacancyMissing => ApplyStatus.VacancyMissing,
-        ResponseOutcome.LimitReached => ApplyStatus.LimitReached,
-        ResponseOutcome.AccountDropped => ApplyStatus.Error,
+        ResponseOutcome.AlreadyApplied => ApplyStatus.AlreadyApplied,
+        ResponseOutcome.SkippedTest => ApplyStatus.SkippedTest,
+        ResponseOutcome.SkippedLetter => ApplyStatus.SkippedLetter,
+        ResponseOutcome.SkippedRedirect => ApplyStatus.SkippedRedirect,
+        ResponseOutcome.HhLimit => ApplyStatus.HhLimit,
+        ResponseOutcome.CaptchaRequired => ApplyStatus.Error,
         _ => ApplyStatus.Error,
     };
 
@@ -307,10 +307,10 @@ public sealed class StrategyRunner : BackgroundService
     /// </summary>
     private static TimeSpan DelayForIntensity(IntensityMode m) => m switch
     {
-        IntensityMode.VerySlow => TimeSpan.FromSeconds(45),
-        IntensityMode.Slow => TimeSpan.FromSeconds(20),
-        IntensityMode.Fast => TimeSpan.FromSeconds(8),
-        IntensityMode.Extreme => TimeSpan.FromSeconds(3),
+        IntensityMode.Calm => TimeSpan.FromSeconds(45),
+        IntensityMode.Moderate => TimeSpan.FromSeconds(20),
+        IntensityMode.Aggressive => TimeSpan.FromSeconds(8),
+        IntensityMode.Ultra => TimeSpan.FromSeconds(3),
         // Any other mode gets a mid-range pause.
         _ => TimeSpan.FromSeconds(30),
     };

@@ -15,12 +15,12 @@ public sealed partial class CreateStrategyViewModel : ViewModelBase
     public static readonly int[] AllowedDailyLimits = { 50, 100, 150, 250 };
 
     [ObservableProperty] private string _name = "";
-    [ObservableProperty] private StartMode _selectedStartMode = StartMode.Manual;
-    [ObservableProperty] private IntensityMode _selectedIntensity = IntensityMode.Soft;
+    [ObservableProperty] private StartMode _selectedStartMode = StartMode.ApplyAllNow;
+    [ObservableProperty] private IntensityMode _selectedIntensity = IntensityMode.Calm;
     [ObservableProperty] private int _dailyLimit = 50;
-    [ObservableProperty] private LetterMode _selectedLetterMode = LetterMode.Ai;
+    [ObservableProperty] private LetterMode _selectedLetterMode = LetterMode.Llm;
     [ObservableProperty] private string? _staticLetter;
-    [ObservableProperty] private RelevanceMode _selectedRelevanceMode = RelevanceMode.Ai;
+    [ObservableProperty] private RelevanceMode _selectedRelevanceMode = RelevanceMode.Title;
     [ObservableProperty] private bool _aiResumeSelect;
     [ObservableProperty] private ResumeModel? _selectedFallbackResume;
     [ObservableProperty] private string? _searchUrl;
@@ -30,6 +30,11 @@ public sealed partial class CreateStrategyViewModel : ViewModelBase
     [ObservableProperty] private string _selectedPriceText = "—";
     [ObservableProperty] private bool _isQuoting;
     [ObservableProperty] private string? _quoteErrorMessage;
+
+    public CreateStrategyViewModel(IApiClient api)
+    {
+        _api = api;
+    }
 
     public ObservableCollection<ResumeModel> AvailableResumes { get; } = new();
     public IReadOnlyList<StartMode> StartModes { get; } = Enum.GetValues<StartMode>();

@@ -41,7 +41,7 @@ public sealed partial class HistoryViewModel : ViewModelBase
         // Reload restarts from the first page, so the offset is reset before the request rather
         // than after it.
         _offset = 0;
-        var page = await _api.GetHistoryAsync(PageSize, _offset, ct);
+        var page = await _api.GetHistoryAsync(PageSize, _offset, ct: ct);
         Items.Clear();
         foreach (var item in page.Items) Items.Add(item);
         Total = page.Total;
@@ -60,7 +60,7 @@ public sealed partial class HistoryViewModel : ViewModelBase
     {
         // Appends after the rows already shown without clearing, using the offset left by the last
         // load.
-        var page = await _api.GetHistoryAsync(PageSize, _offset, ct);
+        var page = await _api.GetHistoryAsync(PageSize, _offset, ct: ct);
         foreach (var item in page.Items) Items.Add(item);
         Total = page.Total;
         HasMore = Items.Count < page.Total;

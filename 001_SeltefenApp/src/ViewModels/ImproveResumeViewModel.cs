@@ -136,7 +136,7 @@ public sealed partial class ImproveResumeViewModel : ViewModelBase
         try
         {
             var order = await _api.CreateAiPackOrderAsync(bestPack.Generations, ct);
-            var co = await _api.CheckoutOrderAsync(OrderKind.AiPackOrder, order.Id, ct);
+            var co = await _api.CheckoutOrderAsync(OrderKind.AiPack, order.Id, ct);
             // A stub checkout completes at once; otherwise payment continues in the browser at the
             // returned URL.
             if (co.IsStub)

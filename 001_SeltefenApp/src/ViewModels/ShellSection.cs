@@ -1,7 +1,5 @@
 using System.Text.Json;
-using Seltefen.Core.Admin;
 using Seltefen.Core.Api;
-using Seltefen.Core.Challenges;
 using Seltefen.Core.Hh;
 using Seltefen.Core.Models;
 using CommunityToolkit.Mvvm.ComponentModel;

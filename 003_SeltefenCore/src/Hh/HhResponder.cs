@@ -149,11 +149,11 @@ public sealed class HhResponder
             // No explicit confirmation found; treat as applied
             return new(ResponseOutcome.Applied, !string.IsNullOrWhiteSpace(letter), "no explicit confirmation");
         }
-        catch (PlaywrightException ex)
+        catch (Exception ex) when (ex is PlaywrightException or TimeoutException)
         {
             _log.LogWarning(ex, "Playwright error while responding to {Url}", vacancyUrl);
-            // Click and navigation timeouts also land here, since Playwright's TimeoutException
-            // derives from PlaywrightException.
+            // Click and navigation timeouts also land here: Playwright throws them as
+            // System.TimeoutException, which does not derive from PlaywrightException.
             return new(ResponseOutcome.Error, false, ex.Message);
         }
         finally

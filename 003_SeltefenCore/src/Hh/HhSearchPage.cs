@@ -56,7 +56,7 @@ public sealed class HhSearchPage
                     "[data-qa=\"vacancy-serp__vacancy\"]",
                     new PageWaitForSelectorOptions { Timeout = 10_000, State = WaitForSelectorState.Attached });
             }
-            catch (Microsoft.Playwright.TimeoutException)
+            catch (System.TimeoutException)
             {
                 _log.LogInformation("hh.ru search returned no cards: {Url}", searchUrl);
                 // A timeout is treated as an empty search, not an error, so callers get an empty

@@ -7,11 +7,6 @@
  */
 namespace Seltefen.Core.Models;
 
-public enum ApplyStatus {
-    Applied, SkippedTest, SkippedLetter, SkippedRedirect, SkippedIrrelevant,
-    AlreadyApplied, DuplicateEmployer, Error, HhLimit
-}
-
 public static class ApplyStatusExtensions {
     /// <summary>
     /// Values with no arm, such as an integer cast to ApplyStatus, throw

@@ -3,12 +3,6 @@
  */
 namespace Seltefen.Core.Models;
 
-public enum OrderKind
-{
-    Strategy = 0,
-    AiPack   = 1,
-}
-
 public static class OrderKindExtensions
 {
     /// <summary>

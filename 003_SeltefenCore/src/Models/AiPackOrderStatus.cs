@@ -1,6 +1,0 @@
-/*
- * Lifecycle states of an order for extra AI generations.
- */
-namespace Seltefen.Core.Models;
-
-public enum AiPackOrderStatus { Pending, Paid, Cancelled, Refunded }
