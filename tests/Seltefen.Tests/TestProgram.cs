@@ -1,0 +1,74 @@
+using System.Net;
+using Microsoft.Extensions.DependencyInjection;
+using Seltefen.App.Services;
+using Seltefen.Core.Api;
+using Seltefen.Core.Auth;
+using Seltefen.Stubs;
+using Xunit;
+
+namespace Seltefen.Tests;
+
+/// <summary>
+/// The program's container, built by its own registration method against fresh stand-ins, with
+/// only the Windows-only token storage and the WPF dialogs replaced.
+/// </summary>
+public sealed class TestProgram : IAsyncDisposable
+{
+    public required StubServer Stub { get; init; }
+    public required ServiceProvider Services { get; init; }
+    public required MemoryTokenStorage Tokens { get; init; }
+    public required FakeDialogs Dialogs { get; init; }
+
+    public IApiClient Api => Get<IApiClient>();
+    public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    public static async Task<TestProgram> StartAsync(bool signIn = true)
+    {
+        var stub = await StubServer.StartAsync();
+        var services = new ServiceCollection().AddSeltefen(new AppSettings { ApiBaseUrl = stub.BackendUrl });
+        var tokens = new MemoryTokenStorage();
+        var dialogs = new FakeDialogs();
+        services.AddSingleton<ITokenStorage>(tokens);
+        services.AddSingleton<IDialogService>(dialogs);
+        var program = new TestProgram { Stub = stub, Services = services.BuildServiceProvider(), Tokens = tokens, Dialogs = dialogs };
+        if (signIn)
+        {
+            const string redirect = "http://127.0.0.1:9/";
+            await program.Api.OauthLoginAsync(OauthProvider.Google, await program.IssueCodeAsync("/o/oauth2/v2/auth", redirect), redirect);
+        }
+        return program;
+    }
+
+    /// <summary>Asks the sign-in stand-in's authorize page for a code, as a browser would.</summary>
+    public async Task<string> IssueCodeAsync(string authorizePath, string redirectUri)
+    {
+        using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        var reply = await http.GetAsync($"{Stub.BackendUrl}{authorizePath}?response_type=code&client_id=test&redirect_uri={Uri.EscapeDataString(redirectUri)}");
+        Assert.Equal(HttpStatusCode.Redirect, reply.StatusCode);
+        return reply.Headers.Location!.Query.Split("code=")[1];
+    }
+
+    public BackendState.User User => Stub.Backend.Users.Values.Single();
+
+    public async ValueTask DisposeAsync()
+    {
+        await Services.DisposeAsync();
+        await Stub.DisposeAsync();
+    }
+}
+
+public sealed class MemoryTokenStorage : ITokenStorage
+{
+    public string? RefreshToken { get; private set; }
+    public Task<string?> LoadRefreshTokenAsync(CancellationToken ct = default) => Task.FromResult(RefreshToken);
+    public Task SaveRefreshTokenAsync(string refreshToken, CancellationToken ct = default) { RefreshToken = refreshToken; return Task.CompletedTask; }
+    public Task ClearAsync(CancellationToken ct = default) { RefreshToken = null; return Task.CompletedTask; }
+}
+
+public sealed class FakeDialogs : IDialogService
+{
+    public bool ConfirmAnswer { get; set; }
+    public Task<bool> ShowCreateStrategyAsync() => Task.FromResult(false);
+    public bool Confirm(string title, string message) => ConfirmAnswer;
+    public void Info(string title, string message) { }
+}
