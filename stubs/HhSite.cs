@@ -29,13 +29,10 @@ internal static class HhSite
 
     public static void Map(WebApplication app, HhState hh)
     {
-        bool SignedIn(HttpContext ctx) => ctx.Request.Cookies[Cookie] is { } t && hh.Sessions.Contains(t);
+        bool SignedIn(HttpContext ctx) => ctx.Request.Cookies[Cookie] is { } t && t.Split('.') is [var id, var mac] && mac == Sign(id);
         IResult ToLogin(HttpContext ctx) => Results.Redirect("/account/login?backurl=" + Uri.EscapeDataString(ctx.Request.Path));
 
-        app.MapGet("/account/login", () =>
-        {
-            lock (hh.Gate) hh.LoginPagesServed++;
-            return Page("Вход", """
+        app.MapGet("/account/login", () => Page("Вход", """
                 <form method="post" action="/account/login">
                   <input name="login" placeholder="Email или телефон"> <input name="password" type="password">
                   <button type="submit" data-qa="account-login-submit">Войти</button>
@@ -45,14 +42,13 @@ internal static class HhSite
                     if ((await (await fetch('/account/login/approved')).text()) === 'yes') document.forms[0].submit();
                   }, 500);
                 </script>
-                """);
-        });
+                """));
         app.MapGet("/account/login/approved", () => hh.ApproveLogins ? "yes" : "no");
         app.MapPost("/account/login", (HttpContext ctx) =>
         {
-            var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-            lock (hh.Gate) hh.Sessions.Add(token);
-            ctx.Response.Cookies.Append(Cookie, token, new CookieOptions { Expires = DateTimeOffset.UtcNow.AddDays(30), Secure = true, HttpOnly = true });
+            lock (hh.Gate) hh.Logins++;
+            var id = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+            ctx.Response.Cookies.Append(Cookie, id + "." + Sign(id), new CookieOptions { Expires = DateTimeOffset.UtcNow.AddDays(30), Secure = true, HttpOnly = true });
             return Results.Redirect("/applicant/resumes");
         });
 
@@ -150,6 +146,11 @@ internal static class HhSite
 
         app.MapGet("/external/{id}", () => Page("Сайт работодателя", "<p>Анкета кандидата на сайте работодателя.</p>"));
     }
+
+    /// <summary>Signs the session cookie, so a sign-in stays valid for every stand-in this process starts.</summary>
+    private static readonly byte[] CookieKey = RandomNumberGenerator.GetBytes(32);
+
+    private static string Sign(string id) => Convert.ToHexString(HMACSHA256.HashData(CookieKey, System.Text.Encoding.UTF8.GetBytes(id)));
 
     private static string Enc(string s) => WebUtility.HtmlEncode(s);
 

@@ -14,8 +14,7 @@ public sealed class HhState
     /// </summary>
     public bool ApproveLogins { get; set; }
 
-    public int LoginPagesServed { get; internal set; }
-    internal HashSet<string> Sessions { get; } = new();
+    public int Logins { get; internal set; }
 
     public List<HhResume> Resumes { get; } =
     [

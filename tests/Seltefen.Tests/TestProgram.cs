@@ -1,5 +1,7 @@
 using System.Net;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using Seltefen.App.Services;
 using Seltefen.Core.Api;
 using Seltefen.Core.Auth;
@@ -15,7 +17,8 @@ namespace Seltefen.Tests;
 public sealed class TestProgram : IAsyncDisposable
 {
     public required StubServer Stub { get; init; }
-    public required ServiceProvider Services { get; init; }
+    public required IHost Host { get; init; }
+    public IServiceProvider Services => Host.Services;
     public required MemoryTokenStorage Tokens { get; init; }
     public required FakeDialogs Dialogs { get; init; }
 
@@ -25,12 +28,14 @@ public sealed class TestProgram : IAsyncDisposable
     public static async Task<TestProgram> StartAsync(bool signIn = true)
     {
         var stub = await StubServer.StartAsync();
-        var services = new ServiceCollection().AddSeltefen(new AppSettings { ApiBaseUrl = stub.BackendUrl });
+        var builder = Microsoft.Extensions.Hosting.Host.CreateApplicationBuilder();
+        builder.Logging.ClearProviders();
+        var services = builder.Services.AddSeltefen(new AppSettings { ApiBaseUrl = stub.BackendUrl });
         var tokens = new MemoryTokenStorage();
         var dialogs = new FakeDialogs();
         services.AddSingleton<ITokenStorage>(tokens);
         services.AddSingleton<IDialogService>(dialogs);
-        var program = new TestProgram { Stub = stub, Services = services.BuildServiceProvider(), Tokens = tokens, Dialogs = dialogs };
+        var program = new TestProgram { Stub = stub, Host = builder.Build(), Tokens = tokens, Dialogs = dialogs };
         if (signIn)
         {
             const string redirect = "http://127.0.0.1:9/";
@@ -48,11 +53,22 @@ public sealed class TestProgram : IAsyncDisposable
         return reply.Headers.Location!.Query.Split("code=")[1];
     }
 
+    /// <summary>
+    /// Points the browser wrapper at this program's hh.ru stand-in, and lets its login page go
+    /// through as the person at the window would.
+    /// </summary>
+    public TestProgram WithHh()
+    {
+        Environment.SetEnvironmentVariable("SELTEFEN_HH_STUB_PORT", new Uri(Stub.HhUrl).Port.ToString());
+        Stub.Hh.ApproveLogins = true;
+        return this;
+    }
+
     public BackendState.User User => Stub.Backend.Users.Values.Single();
 
     public async ValueTask DisposeAsync()
     {
-        await Services.DisposeAsync();
+        await ((IAsyncDisposable)Host).DisposeAsync();
         await Stub.DisposeAsync();
     }
 }

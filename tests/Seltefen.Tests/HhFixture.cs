@@ -1,0 +1,41 @@
+using System.Diagnostics;
+using Seltefen.Core.Browser;
+using Xunit;
+
+namespace Seltefen.Tests;
+
+/// <summary>
+/// The browser tests share one profile folder and one display, so they run one at a time: the
+/// wrapper in stubs/ is the browser, the hh.ru profile lives in a temporary local-app-data folder,
+/// and a headed window gets an Xvfb display when none is set.
+/// </summary>
+public sealed class HhFixture : IDisposable
+{
+    private readonly Process? _xvfb;
+
+    public HhFixture()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "stubs", "chromium-hh"))) dir = dir.Parent!;
+        Environment.SetEnvironmentVariable(PlaywrightBrowserFactory.BrowserPathVariable, Path.Combine(dir.FullName, "stubs", "chromium-hh"));
+        NewProfile();
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+        {
+            _xvfb = Process.Start("Xvfb", ":97 -screen 0 1280x1024x24 -nolisten tcp");
+            Environment.SetEnvironmentVariable("DISPLAY", ":97");
+            Thread.Sleep(1000);
+        }
+    }
+
+    /// <summary>Starts an empty local app data, so the next launch has no hh.ru sign-in.</summary>
+    public static void NewProfile() =>
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("seltefen-").FullName);
+
+    public void Dispose()
+    {
+        _xvfb?.Kill();
+    }
+}
+
+[CollectionDefinition("hh")]
+public sealed class HhCollection : ICollectionFixture<HhFixture>;
