@@ -21,9 +21,9 @@ public sealed class HhFixture : IDisposable
         NewProfile();
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
         {
-            _xvfb = Process.Start("Xvfb", ":97 -screen 0 1280x1024x24 -nolisten tcp");
-            Environment.SetEnvironmentVariable("DISPLAY", ":97");
-            Thread.Sleep(1000);
+            // Xvfb picks a free display and writes its number once it is ready.
+            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1280x1024x24 -nolisten tcp") { RedirectStandardOutput = true })!;
+            Environment.SetEnvironmentVariable("DISPLAY", ":" + _xvfb.StandardOutput.ReadLine());
         }
     }
 

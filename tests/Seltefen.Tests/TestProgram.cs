@@ -21,13 +21,16 @@ public sealed class TestProgram : IAsyncDisposable
     public IServiceProvider Services => Host.Services;
     public required MemoryTokenStorage Tokens { get; init; }
     public required FakeDialogs Dialogs { get; init; }
+    private bool OwnsStub { get; init; }
 
     public IApiClient Api => Get<IApiClient>();
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
-    public static async Task<TestProgram> StartAsync(bool signIn = true)
+    /// <summary>A given stand-in stays up after this program, as the backend does after a restart.</summary>
+    public static async Task<TestProgram> StartAsync(bool signIn = true, StubServer? stub = null)
     {
-        var stub = await StubServer.StartAsync();
+        var ownsStub = stub is null;
+        stub ??= await StubServer.StartAsync();
         var builder = Microsoft.Extensions.Hosting.Host.CreateApplicationBuilder();
         builder.Logging.ClearProviders();
         var services = builder.Services.AddSeltefen(new AppSettings { ApiBaseUrl = stub.BackendUrl });
@@ -35,7 +38,7 @@ public sealed class TestProgram : IAsyncDisposable
         var dialogs = new FakeDialogs();
         services.AddSingleton<ITokenStorage>(tokens);
         services.AddSingleton<IDialogService>(dialogs);
-        var program = new TestProgram { Stub = stub, Host = builder.Build(), Tokens = tokens, Dialogs = dialogs };
+        var program = new TestProgram { Stub = stub, Host = builder.Build(), Tokens = tokens, Dialogs = dialogs, OwnsStub = ownsStub };
         if (signIn)
         {
             const string redirect = "http://127.0.0.1:9/";
@@ -69,7 +72,7 @@ public sealed class TestProgram : IAsyncDisposable
     public async ValueTask DisposeAsync()
     {
         await ((IAsyncDisposable)Host).DisposeAsync();
-        await Stub.DisposeAsync();
+        if (OwnsStub) await Stub.DisposeAsync();
     }
 }
 
