@@ -110,7 +110,7 @@ internal static class HhSite
                   </div>
                   """;
             return Page(v.Title, header + $$"""
-                <button data-qa="vacancy-response-link-top" onclick="respond()">Откликнуться</button>
+                <button data-qa="vacancy-response-link-top" onclick="respond()" {{(v.Kind == Kind.Archived ? "disabled" : "")}}>Откликнуться</button>
                 <div id="dialog-host"></div>
                 <script>
                   function respond() {

@@ -32,6 +32,7 @@ public sealed class HhState
         new("1004", "Разработчик .NET на сайте работодателя", "ВнешХолдинг", VacancyKind.ExternalRedirect),
         new("1005", "C# разработчик, письмо обязательно", "Письмо и Ко", VacancyKind.LetterRequired),
         new("1006", "Ведущий C# разработчик", "Проверка", VacancyKind.Captcha),
+        new("1007", "Архивная вакансия разработчика", "Закрыто", VacancyKind.Archived),
     ];
 
     public List<HhResponse> Responses { get; } = new();
@@ -40,7 +41,7 @@ public sealed class HhState
 
     public sealed record HhResume(string Id, string Title, string[] Keywords, string Experience, string? Skills);
 
-    public enum VacancyKind { Plain, TestRequired, ExternalRedirect, LetterRequired, Captcha }
+    public enum VacancyKind { Plain, TestRequired, ExternalRedirect, LetterRequired, Captcha, Archived }
 
     public sealed record HhVacancy(string Id, string Title, string Employer, VacancyKind Kind);
 

@@ -78,6 +78,10 @@ public class HhTests
         Assert.Equal(ResponseOutcome.SkippedRedirect, (await Apply("1004")).Outcome);
         Assert.Equal(new ResponseResult(ResponseOutcome.SkippedLetter, false, "letter required by employer"), await Apply("1005"));
         Assert.Equal(ResponseOutcome.CaptchaRequired, (await Apply("1006")).Outcome);
+        // A button that never becomes clickable times out into an Error, not out of ApplyAsync.
+        var timedOut = await Apply("1007");
+        Assert.Equal(ResponseOutcome.Error, timedOut.Outcome);
+        Assert.Contains("Timeout", timedOut.Note);
         p.Stub.Hh.DailyLimit = 1;
         Assert.Equal(ResponseOutcome.HhLimit, (await Apply("1002")).Outcome);
         Assert.Single(p.Stub.Hh.Responses);
