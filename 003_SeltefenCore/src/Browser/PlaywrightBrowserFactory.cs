@@ -14,7 +14,7 @@ public sealed class PlaywrightBrowserFactory : IAsyncDisposable
 
     private IPlaywright? _playwright;
 
-    public static string ProfileDirectory => Path.Combine(
+    private static string ProfileDirectory => Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "АнтиХантер", "hh-profile");
 
     /// <summary>Headless unless <paramref name="headed"/> is set, for the interactive hh.ru login.</summary>
