@@ -43,9 +43,12 @@ public sealed class ApiClient : IApiClient
     public async Task<TokenPair> RefreshAsync(CancellationToken ct = default)
     {
         var refreshToken = CurrentSession?.Tokens.RefreshToken ?? throw new ApiException("unauthorized", "Нет активной сессии.");
-        var dto = await SendAsync<TokenResponseDto>(HttpMethod.Post, "api/auth/refresh", new RefreshRequestDto(refreshToken), ct, authorized: false);
-        return (await StartSessionAsync(dto, ct)).Tokens;
+        return (await RefreshWithAsync(refreshToken, ct)).Tokens;
     }
+
+    private async Task<AuthSession> RefreshWithAsync(string refreshToken, CancellationToken ct) =>
+        await StartSessionAsync(await SendAsync<TokenResponseDto>(HttpMethod.Post, "api/auth/refresh",
+            new RefreshRequestDto(refreshToken), ct, authorized: false), ct);
 
     public async Task LogoutAsync(CancellationToken ct = default)
     {
@@ -62,8 +65,7 @@ public sealed class ApiClient : IApiClient
         if (string.IsNullOrEmpty(refreshToken)) return false;
         try
         {
-            var dto = await SendAsync<TokenResponseDto>(HttpMethod.Post, "api/auth/refresh", new RefreshRequestDto(refreshToken), ct, authorized: false);
-            await StartSessionAsync(dto, ct);
+            await RefreshWithAsync(refreshToken, ct);
             return true;
         }
         catch (ApiException)

@@ -15,9 +15,7 @@ public sealed class HhFixture : IDisposable
 
     public HhFixture()
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "stubs", "chromium-hh"))) dir = dir.Parent!;
-        Environment.SetEnvironmentVariable(PlaywrightBrowserFactory.BrowserPathVariable, Path.Combine(dir.FullName, "stubs", "chromium-hh"));
+        Environment.SetEnvironmentVariable(PlaywrightBrowserFactory.BrowserPathVariable, TestProgram.RepoPath("stubs", "chromium-hh"));
         NewProfile();
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
         {

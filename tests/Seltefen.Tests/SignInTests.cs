@@ -10,9 +10,7 @@ public class SignInTests
 {
     static SignInTests()
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "stubs", "system-browser", "xdg-open"))) dir = dir.Parent!;
-        Environment.SetEnvironmentVariable("PATH", Path.Combine(dir.FullName, "stubs", "system-browser") + ":" + Environment.GetEnvironmentVariable("PATH"));
+        Environment.SetEnvironmentVariable("PATH", TestProgram.RepoPath("stubs", "system-browser") + ":" + Environment.GetEnvironmentVariable("PATH"));
     }
 
     private static async Task<TestProgram> StartAsync(StubServer? signInPages = null)

@@ -47,6 +47,14 @@ public sealed class TestProgram : IAsyncDisposable
         return program;
     }
 
+    /// <summary>A path in the repository, found upwards from the test binaries.</summary>
+    public static string RepoPath(params string[] parts)
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent!;
+        return Path.Combine([dir.FullName, .. parts]);
+    }
+
     /// <summary>Asks the sign-in stand-in's authorize page for a code, as a browser would.</summary>
     public async Task<string> IssueCodeAsync(string authorizePath, string redirectUri)
     {
