@@ -54,23 +54,23 @@ internal static class BackendApi
                 throw new ApiError(400, "oauth_exchange_failed", "code was not issued for this provider and redirect URI");
             if (!db.Users.TryGetValue(issued.Email, out var user))
                 db.Users[issued.Email] = user = new User { Email = issued.Email, FullName = issued.Name };
-            return (IssueTokens(db, user));
+            return IssueTokens(db, user);
         }, anonymous: true);
         Route("POST", "/api/auth/refresh", (ctx, _) =>
         {
             if (!db.RefreshTokens.Remove(Body<RefreshRequestDto>(ctx).RefreshToken, out var user))
                 throw new ApiError(401, "invalid_refresh_token", "refresh token is not valid");
-            return (IssueTokens(db, user));
+            return IssueTokens(db, user);
         }, anonymous: true);
         Route("POST", "/api/auth/logout", (ctx, _) =>
         {
             db.RefreshTokens.Remove(Body<RefreshRequestDto>(ctx).RefreshToken);
-            return (null);
+            return null;
         }, anonymous: true);
-        Route("GET", "/api/me", (_, u) => (new UserDto(u!.Email, u.FullName)));
+        Route("GET", "/api/me", (_, u) => new UserDto(u!.Email, u.FullName));
 
         // ---- résumés ----
-        Route("GET", "/api/resumes", (_, u) => (new ResumeListResponse(u!.Resumes.Select(ToDto).ToList())));
+        Route("GET", "/api/resumes", (_, u) => new ResumeListResponse(u!.Resumes.Select(ToDto).ToList()));
         Route("POST", "/api/resumes/sync", (ctx, u) =>
         {
             var items = Body<ResumeSyncRequest>(ctx).Items;
@@ -90,14 +90,14 @@ internal static class BackendApi
             // Résumés no longer listed on hh.ru are kept, as archived there.
             foreach (var r in u!.Resumes.Where(r => items.All(i => i.HhResumeId != r.HhResumeId)))
                 r.IsArchivedOnHh = true;
-            return (new ResumeListResponse(u.Resumes.Select(ToDto).ToList()));
+            return new ResumeListResponse(u.Resumes.Select(ToDto).ToList());
         });
         Route("PATCH", "/api/resumes/{id}/hidden", (ctx, u) =>
         {
             var r = FindResume(u!, ctx);
             r.IsHidden = Body<ResumeSetHiddenRequest>(ctx).IsHidden;
             r.UpdatedAt = DateTimeOffset.UtcNow;
-            return (ToDto(r));
+            return ToDto(r);
         });
         Route("POST", "/api/resumes/{id}/refresh", (ctx, u) =>
         {
@@ -108,7 +108,7 @@ internal static class BackendApi
             r.FullText = req.FullText ?? r.FullText;
             r.Summary = req.Summary ?? r.Summary;
             r.UpdatedAt = DateTimeOffset.UtcNow;
-            return (ToDto(r));
+            return ToDto(r);
         });
         Route("POST", "/api/resumes/{id}/improve", (ctx, u) =>
         {
@@ -120,11 +120,11 @@ internal static class BackendApi
             var improved = $"# {r.Title}\n\n## Ключевые навыки\n{string.Join("\n", r.Keywords.Select(k => "- " + k))}\n\n## О себе\n"
                 + $"{(string.IsNullOrWhiteSpace(r.Summary) ? "Специалист: " + r.Title : r.Summary)}"
                 + (string.IsNullOrWhiteSpace(extra) ? "" : $"\n\n_Учтено: {extra}_");
-            return (new ResumeImproveResponseDto(original, improved, original.Length + improved.Length, u.Credits, db.NextId()));
+            return new ResumeImproveResponseDto(original, improved, original.Length + improved.Length, u.Credits, db.NextId());
         });
 
         // ---- strategies ----
-        Route("GET", "/api/strategies", (_, u) => (new StrategyListResponse(u!.Strategies.Select(ToDto).ToList())));
+        Route("GET", "/api/strategies", (_, u) => new StrategyListResponse(u!.Strategies.Select(ToDto).ToList()));
         Route("POST", "/api/strategies", (ctx, u) =>
         {
             var req = Body<StrategyCreateRequest>(ctx);
@@ -137,20 +137,20 @@ internal static class BackendApi
             };
             foreach (var src in req.Sources ?? []) s.Sources.Add((db.NextId(), src.Url, src.ResumeId));
             u!.Strategies.Add(s);
-            return (ToDto(s));
+            return ToDto(s);
         });
-        Route("POST", "/api/strategies/{id}/start", (ctx, u) => (ToDto(Touch(FindStrategy(u!, ctx), s => s.IsEnabled = true))));
-        Route("POST", "/api/strategies/{id}/stop", (ctx, u) => (ToDto(Touch(FindStrategy(u!, ctx), s => s.IsEnabled = false))));
+        Route("POST", "/api/strategies/{id}/start", (ctx, u) => ToDto(Touch(FindStrategy(u!, ctx), s => s.IsEnabled = true)));
+        Route("POST", "/api/strategies/{id}/stop", (ctx, u) => ToDto(Touch(FindStrategy(u!, ctx), s => s.IsEnabled = false)));
         Route("POST", "/api/strategies/{id}/seed-complete", (ctx, u) =>
-            (ToDto(Touch(FindStrategy(u!, ctx), s => s.SeedCompletedAt = DateTimeOffset.UtcNow))));
+            ToDto(Touch(FindStrategy(u!, ctx), s => s.SeedCompletedAt = DateTimeOffset.UtcNow)));
         Route("DELETE", "/api/strategies/{id}", (ctx, u) =>
         {
             u!.Strategies.Remove(FindStrategy(u, ctx));
-            return (null);
+            return null;
         });
-        Route("POST", "/api/strategies/quote", (ctx, _) => (Pricing.Quote(Body<PriceQuoteRequestDto>(ctx).Config)));
+        Route("POST", "/api/strategies/quote", (ctx, _) => Pricing.Quote(Body<PriceQuoteRequestDto>(ctx).Config));
         Route("POST", "/api/strategies/{id}/upgrade-quote", (ctx, u) =>
-            (Pricing.Upgrade(FindStrategy(u!, ctx), Body<UpgradeQuoteRequestDto>(ctx).NewConfig)));
+            Pricing.Upgrade(FindStrategy(u!, ctx), Body<UpgradeQuoteRequestDto>(ctx).NewConfig));
         Route("POST", "/api/strategies/{id}/orders", (ctx, u) =>
         {
             var s = FindStrategy(u!, ctx);
@@ -161,12 +161,12 @@ internal static class BackendApi
             var order = new BackendState.StrategyOrder(db.NextId(), s.Id, period.Days, period.BaseKopecks, period.OptionsKopecks,
                 gross - period.TotalKopecks, period.TotalKopecks, "pending", "", DateTimeOffset.UtcNow);
             u!.StrategyOrders.Add(order);
-            return (ToDto(order));
+            return ToDto(order);
         });
         Route("GET", "/api/strategies/{id}/orders", (ctx, u) =>
         {
             var s = FindStrategy(u!, ctx);
-            return (u!.StrategyOrders.Where(o => o.StrategyId == s.Id).Select(ToDto).ToList());
+            return u!.StrategyOrders.Where(o => o.StrategyId == s.Id).Select(ToDto).ToList();
         });
         Route("POST", "/api/strategies/{id}/check-batch", (ctx, u) =>
         {
@@ -180,7 +180,7 @@ internal static class BackendApi
                 : s.Ignored.Contains(v.VacancyId) ? Skip(v, "ignored")
                 : resumeId is null ? Skip(v, "no_resume")
                 : new VacancyDecisionDto(v.VacancyId, "process", resumeId, "")).ToList();
-            return (new VacancyCheckBatchResponse(Math.Max(0, s.DailyLimit - IntentsToday(db, s.Id)), actions));
+            return new VacancyCheckBatchResponse(Math.Max(0, s.DailyLimit - IntentsToday(db, s.Id)), actions);
         });
 
         // ---- vacancies and responses ----
@@ -189,7 +189,7 @@ internal static class BackendApi
             var req = Body<VacancySeedIgnoreRequest>(ctx);
             var s = u!.Strategies.FirstOrDefault(x => x.Id == req.StrategyId) ?? throw NotFound();
             var seeded = req.VacancyIds.Count(s.Ignored.Add);
-            return (new VacancySeedIgnoreResponse(seeded, s.Ignored.Count));
+            return new VacancySeedIgnoreResponse(seeded, s.Ignored.Count);
         });
         Route("POST", "/api/applied/intent", (ctx, u) =>
         {
@@ -199,7 +199,7 @@ internal static class BackendApi
                 throw new ApiError(409, "limit_exceeded", $"daily limit of {s.DailyLimit} responses reached");
             var id = Guid.NewGuid();
             db.Intents[id] = new BackendState.Intent(u, s.Id, req.VacancyId, req.ResumeId, req.Title, req.Employer, req.Url, DateTimeOffset.UtcNow);
-            return (new AppliedIntentResponseDto(id, 600));
+            return new AppliedIntentResponseDto(id, 600);
         });
         Route("POST", "/api/applied/confirm", (ctx, u) =>
         {
@@ -209,7 +209,7 @@ internal static class BackendApi
                 req.Title ?? intent.Title ?? "", req.Employer ?? intent.Employer, req.Url ?? intent.Url ?? "",
                 ApplyStatusExtensions.Parse(req.Status).ToWireString(), intent.ResumeId, req.LetterUsed,
                 DateTimeOffset.UtcNow, req.Note));
-            return (null);
+            return null;
         });
         Route("GET", "/api/history", (ctx, u) =>
         {
@@ -220,7 +220,7 @@ internal static class BackendApi
                 .Where(h => q["strategy_id"].FirstOrDefault() is not { } sid || h.StrategyId == long.Parse(sid)).ToList();
             var page = items.Skip(offset).Take(limit).Select(h => new HistoryItemDto(h.Id, h.VacancyId, h.Title, h.Employer!, h.Url,
                 h.Status, h.ResumeId, h.LetterUsed, h.AppliedAt, h.Note!)).ToList();
-            return (new HistoryResponse(page, items.Count, offset + page.Count < items.Count ? offset + page.Count : null));
+            return new HistoryResponse(page, items.Count, offset + page.Count < items.Count ? offset + page.Count : null);
         });
 
         // ---- licence and billing ----
@@ -244,17 +244,17 @@ internal static class BackendApi
             var paymentId = "stub-" + payment.Id;
             var i = u.StrategyOrders.FindIndex(o => o.Id == req.OrderId && req.Kind == "strategy");
             if (i >= 0) u.StrategyOrders[i] = u.StrategyOrders[i] with { PaymentId = paymentId };
-            return (new CheckoutResponseDto(paymentId, amount, "pending",
-                $"{ctx.Request.Scheme}://{ctx.Request.Host}/pay/{paymentId}", false));
+            return new CheckoutResponseDto(paymentId, amount, "pending",
+                $"{ctx.Request.Scheme}://{ctx.Request.Host}/pay/{paymentId}", false);
         });
-        Route("GET", "/api/payments", (_, u) => (new PaymentsResponseDto(u!.Payments.Select(p =>
-            new PaymentItemDto(p.Id, p.Kind, p.Title, p.AmountKopecks, p.Status, p.CreatedAt, null)).ToList())));
+        Route("GET", "/api/payments", (_, u) => new PaymentsResponseDto(u!.Payments.Select(p =>
+            new PaymentItemDto(p.Id, p.Kind, p.Title, p.AmountKopecks, p.Status, p.CreatedAt, null)).ToList()));
         app.MapGet("/pay/{id}", () => Results.Content(
             "<html><body>Оплата недоступна: это заглушка биллинга, заказ остаётся неоплаченным.</body></html>", "text/html; charset=utf-8"));
 
         // ---- AI ----
-        Route("GET", "/api/ai/packs", (_, _) => (new AiPackOptionsResponseDto(Pricing.AiPacks.Select(p => new AiPackOptionDto(p.Generations, p.Kopecks)).ToList())));
-        Route("GET", "/api/ai/credits", (_, u) => (new AiCreditsResponseDto(u!.Credits, DateTimeOffset.UtcNow)));
+        Route("GET", "/api/ai/packs", (_, _) => new AiPackOptionsResponseDto(Pricing.AiPacks.Select(p => new AiPackOptionDto(p.Generations, p.Kopecks)).ToList()));
+        Route("GET", "/api/ai/credits", (_, u) => new AiCreditsResponseDto(u!.Credits, DateTimeOffset.UtcNow));
         Route("POST", "/api/ai/packs/orders", (ctx, u) =>
         {
             var count = Body<CreateAiPackOrderRequestDto>(ctx).GenerationsCount;
@@ -262,7 +262,7 @@ internal static class BackendApi
             if (pack == default) throw new ApiError(422, "validation_error", "unknown pack");
             var order = new BackendState.AiPackOrder(db.NextId(), count, pack.Kopecks, "pending", DateTimeOffset.UtcNow);
             u!.AiPackOrders.Add(order);
-            return (new AiPackOrderDto(order.Id, 0, count, pack.Kopecks, order.Status, null, order.CreatedAt, null));
+            return new AiPackOrderDto(order.Id, 0, count, pack.Kopecks, order.Status, null, order.CreatedAt, null);
         });
         Route("POST", "/api/ai/letter", (ctx, u) =>
         {
@@ -272,7 +272,7 @@ internal static class BackendApi
                 + (string.IsNullOrWhiteSpace(req.Employer) ? "" : $" в компании {req.Employer}")
                 + $". Мой опыт — {r.Title}" + (r.Keywords.Count > 0 ? $", навыки: {string.Join(", ", r.Keywords)}" : "")
                 + $". Буду рад обсудить. {u.FullName}";
-            return (new LetterGenerateResponseDto(letter, letter.Length));
+            return new LetterGenerateResponseDto(letter, letter.Length);
         });
         Route("POST", "/api/ai/relevance", (ctx, u) =>
         {
@@ -280,7 +280,7 @@ internal static class BackendApi
             var r = u!.Resumes.FirstOrDefault(x => x.Id == req.ResumeId) ?? throw NotFound();
             var vacancy = req.VacancyTitle + (req.Mode == "title_and_text" ? " " + req.VacancyDescription : "");
             var overlap = Overlap(Words(r.Title).Concat(r.Keywords.SelectMany(Words)), vacancy);
-            return (new RelevanceCheckResponseDto(overlap > 0, Math.Min(1.0, overlap / 3.0), vacancy.Length));
+            return new RelevanceCheckResponseDto(overlap > 0, Math.Min(1.0, overlap / 3.0), vacancy.Length);
         });
         Route("POST", "/api/ai/select-resume", (ctx, u) =>
         {
@@ -288,8 +288,8 @@ internal static class BackendApi
             var best = u!.Resumes.Where(r => !r.IsHidden && !r.IsArchivedOnHh)
                 .Select(r => (r, score: Overlap(Words(r.Title).Concat(r.Keywords.SelectMany(Words)), req.VacancyTitle)))
                 .Where(x => x.score > 0).OrderByDescending(x => x.score).FirstOrDefault();
-            return (new ResumeSelectResponseDto(best.r?.Id ?? 0,
-                best.r is null ? null : $"совпадений с названием вакансии: {best.score}", req.VacancyTitle.Length));
+            return new ResumeSelectResponseDto(best.r?.Id ?? 0,
+                best.r is null ? null : $"совпадений с названием вакансии: {best.score}", req.VacancyTitle.Length);
         });
     }
 
