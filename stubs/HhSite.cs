@@ -53,7 +53,7 @@ internal static class HhSite
         });
 
         app.MapGet("/applicant/resumes", (HttpContext ctx) => !SignedIn(ctx) ? ToLogin(ctx) : Page("Мои резюме", string.Concat(
-            hh.Resumes.Select(r => $"""<div class="resume-card"><a data-qa="resume-title-link" href="https://hh.ru/resume/{r.Id}">{Enc(r.Title)}</a></div>"""))));
+            hh.Resumes.Select(r => $"""<div class="resume-card"><a data-qa="resume-title-link" href="/resume/{r.Id}?hhtmFrom=resume_list">{Enc(r.Title)}</a></div>"""))));
 
         app.MapGet("/resume/{id}", (HttpContext ctx, string id) =>
         {

@@ -116,8 +116,8 @@ public sealed class HhSession : IHhSession, IAsyncDisposable
                 var link = primary.Nth(i);
                 var href = await link.GetAttributeAsync("href");
                 if (string.IsNullOrEmpty(href)) continue;
-                // The href must contain "hh.ru/resume/" to give an id; any other href is skipped
-                // on the next line.
+                // The href must contain "/resume/" on hh.ru, site-relative or not, to give an id;
+                // any other href is skipped on the next line.
                 var (hhUrl, hhResumeId) = NormalizeResumeUrl(href);
                 if (hhResumeId is null) continue;
                 // A CV can have several links on the page, so duplicates are dropped by id,
@@ -302,7 +302,7 @@ public sealed class HhSession : IHhSession, IAsyncDisposable
 
     private static (string url, string? id) NormalizeResumeUrl(string href)
     {
-        var m = ResumeIdRegex.Match(href);
+        var m = ResumeIdRegex.Match(href.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? href : HhBase + href);
         // A non-matching href is passed back unchanged with a null id.
         if (!m.Success) return (href, null);
         var id = m.Groups[1].Value;
