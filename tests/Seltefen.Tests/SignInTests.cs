@@ -94,6 +94,23 @@ public class SignInTests
     }
 
     [Fact]
+    public async Task Shell_logout_with_the_server_unreachable_shows_an_error_and_stays_signed_in()
+    {
+        var stub = await StubServer.StartAsync();
+        await using var p = await TestProgram.StartAsync(stub: stub);
+        var shell = p.Get<ShellViewModel>();
+        var loggedOut = false;
+        shell.LoggedOut += (_, _) => loggedOut = true;
+        await stub.DisposeAsync();
+
+        await shell.LogoutCommand.ExecuteAsync(null);
+        Assert.Equal("Не удалось связаться с сервером. Проверьте интернет.", shell.ErrorMessage);
+        Assert.False(loggedOut);
+        Assert.NotNull(p.Api.CurrentSession);
+        Assert.NotNull(p.Tokens.RefreshToken);
+    }
+
+    [Fact]
     public async Task An_expired_access_token_is_refreshed_before_the_next_call()
     {
         await using var p = await TestProgram.StartAsync(signIn: false);

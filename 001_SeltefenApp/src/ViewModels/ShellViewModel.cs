@@ -62,12 +62,12 @@ public sealed partial class ShellViewModel : ViewModelBase
     [RelayCommand] private void GoToSubscription() => CurrentSection = ShellSection.Subscription;
 
     [RelayCommand]
-    private async Task LogoutAsync(CancellationToken ct)
+    private Task LogoutAsync(CancellationToken ct) => RunAsync(async () =>
     {
-        // If this throws, LoggedOut is not raised and the shell stays open.
+        // If this throws, LoggedOut is not raised, the shell stays open and shows the error.
         await _api.LogoutAsync(ct);
         LoggedOut?.Invoke(this, EventArgs.Empty);
-    }
+    });
 
     public Task InitializeAsync(CancellationToken ct)
     {
