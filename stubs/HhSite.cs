@@ -38,8 +38,9 @@ internal static class HhSite
                   <button type="submit" data-qa="account-login-submit">Войти</button>
                 </form>
                 <script>
+                  let sent = false;
                   setInterval(async () => {
-                    if ((await (await fetch('/account/login/approved')).text()) === 'yes') document.forms[0].submit();
+                    if ((await (await fetch('/account/login/approved')).text()) === 'yes' && !sent) { sent = true; document.forms[0].submit(); }
                   }, 500);
                 </script>
                 """));
