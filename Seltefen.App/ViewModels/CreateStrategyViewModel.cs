@@ -124,16 +124,16 @@ public sealed partial class CreateStrategyViewModel : ViewModelBase
     {
         // Holds at most one entry: the trimmed search link paired with the fallback résumé id. It
         // stays empty when no link is entered.
-        var resumeIds = new List<(string Url, long? ResumeId)>();
+        var sources = new List<(string Url, long? ResumeId)>();
         if (!string.IsNullOrWhiteSpace(SearchUrl))
-            resumeIds.Add((SearchUrl.Trim(), SelectedFallbackResume?.Id));
+            sources.Add((SearchUrl.Trim(), SelectedFallbackResume?.Id));
 
         var strategy = await _api.CreateStrategyAsync(
             Name.Trim(), SelectedStartMode, SelectedIntensity, DailyLimit,
             SelectedLetterMode,
             SelectedLetterMode == LetterMode.Static ? StaticLetter : null,
             SelectedRelevanceMode, AiResumeSelect,
-            SelectedFallbackResume?.Id, resumeIds, ct);
+            SelectedFallbackResume?.Id, sources, ct);
 
         // CanCreate normally guarantees a period. This check runs only after the strategy has
         // already been created, so a throw here leaves a strategy without an order.
