@@ -83,9 +83,9 @@ public sealed class HhResponder
                 return new(ResponseOutcome.SkippedRedirect, false, "external redirect");
 
             // Test-task check: the title description mentions a test
-            if (await page.Locator("[data-qa=\"title-description\"]").CountAsync() > 0)
+            if (await page.Locator(HhSelectors.TestRequiredTitle).CountAsync() > 0)
             {
-                var titleText = await page.Locator("[data-qa=\"title-description\"]").First.TextContentAsync() ?? "";
+                var titleText = await page.Locator(HhSelectors.TestRequiredTitle).First.TextContentAsync() ?? "";
                 // This is a plain substring match, so a longer word that contains тест also leads
                 // to a skip.
                 if (titleText.Contains("тест", StringComparison.OrdinalIgnoreCase))
@@ -97,7 +97,7 @@ public sealed class HhResponder
                 return new(ResponseOutcome.HhLimit, false, "hh daily limit");
 
             // Generic modal: fill letter if provided, then submit
-            if (await page.Locator("[role=\"dialog\"], .bloko-modal, .bloko-modal-content").First.CountAsync() > 0)
+            if (await page.Locator(HhSelectors.DialogAny).First.CountAsync() > 0)
             {
                 var letterUsed = false;
 
@@ -108,13 +108,13 @@ public sealed class HhResponder
                     // Try to open letter editor first (some vacancies require "Добавить сопроводительное")
                     try
                     {
-                        var letterToggle = page.Locator("button:has-text(\"Добавить сопроводительное\")").First;
+                        var letterToggle = page.Locator(HhSelectors.LetterToggle).First;
                         if (await letterToggle.CountAsync() > 0)
                             await letterToggle.ClickAsync(new LocatorClickOptions { Timeout = 3000 });
                     }
                     catch { }
 
-                    var letterInput = page.Locator("[data-qa=\"vacancy-response-popup-form-letter-input\"]").First;
+                    var letterInput = page.Locator(HhSelectors.LetterInput).First;
                     if (await letterInput.CountAsync() > 0)
                     {
                         await letterInput.FillAsync(letter);
@@ -123,9 +123,7 @@ public sealed class HhResponder
                 }
 
                 // Submit button variants
-                var submit = page.Locator(
-                    "[data-qa=\"vacancy-response-submit-popup\"], [data-qa=\"vacancy-response-letter-submit\"], [data-qa=\"vacancy-response-submit\"]"
-                ).First;
+                var submit = page.Locator(HhSelectors.ModalSubmit).First;
 
                 // Returns the current letterUsed, so a letter that was filled but never sent is
                 // still reported as used.
@@ -138,7 +136,7 @@ public sealed class HhResponder
                 await Task.Delay(1500, ct);
 
                 // Check for success indicator — "Отклик отправлен" in the dialog description
-                if (await page.Locator("#dialog-description:has-text(\"Отклик отправлен\")").CountAsync() > 0)
+                if (await page.Locator(HhSelectors.ResponseSuccess).CountAsync() > 0)
                     return new(ResponseOutcome.Applied, letterUsed, null);
 
                 // The employer requires a cover letter

@@ -53,7 +53,7 @@ public sealed class HhSearchPage
                 // Attached rather than visible is enough, because only the DOM is read and not the
                 // rendered layout.
                 await page.WaitForSelectorAsync(
-                    "[data-qa=\"vacancy-serp__vacancy\"]",
+                    HhSelectors.Card,
                     new PageWaitForSelectorOptions { Timeout = 10_000, State = WaitForSelectorState.Attached });
             }
             catch (System.TimeoutException)
@@ -64,7 +64,7 @@ public sealed class HhSearchPage
                 return Array.Empty<VacancyCardSummary>();
             }
 
-            var cards = page.Locator("[data-qa=\"vacancy-serp__vacancy\"]");
+            var cards = page.Locator(HhSelectors.Card);
             // Cards past the limit are never read; for example, 80 cards with the default limit
             // give 50 passes, and a limit of zero reads nothing.
             var count = Math.Min(await cards.CountAsync(), limit);
@@ -102,7 +102,7 @@ public sealed class HhSearchPage
         try
         {
             // Title link → vacancy URL + ID
-            var titleLink = card.Locator("a[data-qa=\"serp-item__title\"]").First;
+            var titleLink = card.Locator(HhSelectors.TitleLink).First;
             if (await titleLink.CountAsync() == 0)
                 return null;
 
@@ -125,7 +125,7 @@ public sealed class HhSearchPage
             string? employer = null;
             try
             {
-                var employerLoc = card.Locator("[data-qa=\"vacancy-serp__vacancy-employer\"]").First;
+                var employerLoc = card.Locator(HhSelectors.Employer).First;
                 if (await employerLoc.CountAsync() > 0)
                 {
                     var empText = await employerLoc.TextContentAsync();
