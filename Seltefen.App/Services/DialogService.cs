@@ -7,7 +7,7 @@ namespace Seltefen.App.Services;
 /// <summary>
 /// Showing modal windows: the dialog's view model is resolved via IServiceProvider.
 /// </summary>
-public sealed class DialogService : Seltefen.App.Services.IDialogService
+public sealed class DialogService : IDialogService
 {
     private readonly IServiceProvider _services;
 

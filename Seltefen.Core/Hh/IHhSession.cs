@@ -31,7 +31,7 @@ public interface IHhSession
     /// <summary>
     /// Браузерный контекст с сохранённой сессией для работы с выдачей.
     /// </summary>
-    Task<Microsoft.Playwright.IBrowserContext> AcquireContextAsync(CancellationToken ct = default);
+    Task<IBrowserContext> AcquireContextAsync(CancellationToken ct = default);
 
     /// <summary>
     /// Открывает /resume/&lt;id&gt; и парсит структуру: желаемая должность, ключевые навыки,
