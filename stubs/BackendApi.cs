@@ -249,8 +249,12 @@ internal static class BackendApi
         });
         Route("GET", "/api/payments", (_, u) => new PaymentsResponseDto(u!.Payments.Select(p =>
             new PaymentItemDto(p.Id, p.Kind, p.Title, p.AmountKopecks, p.Status, p.CreatedAt, null)).ToList()));
-        app.MapGet("/pay/{id}", () => Results.Content(
-            "<html><body>Оплата недоступна: это заглушка биллинга, заказ остаётся неоплаченным.</body></html>", "text/html; charset=utf-8"));
+        app.MapGet("/pay/{id}", (string id) =>
+        {
+            lock (db.Gate) db.OpenedPayPages.Add(id);
+            return Results.Content(
+                "<html><body>Оплата недоступна: это заглушка биллинга, заказ остаётся неоплаченным.</body></html>", "text/html; charset=utf-8");
+        });
 
         // ---- AI ----
         Route("GET", "/api/ai/packs", (_, _) => new AiPackOptionsResponseDto(Pricing.AiPacks.Select(p => new AiPackOptionDto(p.Generations, p.Kopecks)).ToList()));

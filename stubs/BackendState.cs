@@ -13,6 +13,8 @@ public sealed class BackendState
     internal Dictionary<string, (User User, DateTimeOffset Expires)> AccessTokens { get; } = new();
     internal Dictionary<string, User> RefreshTokens { get; } = new();
     internal Dictionary<Guid, Intent> Intents { get; } = new();
+    /// <summary>Payment ids whose /pay page a browser opened.</summary>
+    public List<string> OpenedPayPages { get; } = new();
     private long _nextId = 1;
 
     internal long NextId() => _nextId++;

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Diagnostics;
 using Seltefen.Api;
 using Seltefen.Core.Api;
 using Seltefen.Core.Models;
@@ -140,6 +141,10 @@ public sealed partial class CreateStrategyViewModel : ViewModelBase
         var period = SelectedPeriod ?? throw new InvalidOperationException("Period must be selected");
         var order = await _api.CreateStrategyOrderAsync(strategy.Id, period.Days, null, ct);
         var checkout = await _api.CheckoutOrderAsync(OrderKind.Strategy, order.Id, ct);
+        // As for an AI pack: a stub checkout completes at once, otherwise payment continues in the
+        // browser at the returned URL.
+        if (!checkout.IsStub && !string.IsNullOrEmpty(checkout.CheckoutUrl))
+            Process.Start(new ProcessStartInfo(checkout.CheckoutUrl) { UseShellExecute = true });
         Completed?.Invoke(this, true);
     });
 

@@ -69,6 +69,8 @@ public class ApiTabsTests
         var order = Assert.Single(await p.Api.ListStrategyOrdersAsync(strategy.Id));
         Assert.Equal(StrategyOrderStatus.Pending, order.Status);
         Assert.Equal(vm.AvailablePeriods[0].TotalKopecks, order.TotalKopecks);
+        // The payment page opens in the system browser.
+        await TestProgram.Until(() => { lock (p.Stub.Backend.Gate) return p.Stub.Backend.OpenedPayPages.Contains(order.YookassaPaymentId); }, 10);
     }
 
     [Fact]

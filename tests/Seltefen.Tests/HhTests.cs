@@ -10,12 +10,6 @@ namespace Seltefen.Tests;
 [Collection("hh")]
 public class HhTests
 {
-    private static async Task Until(Func<bool> done, int seconds = 60)
-    {
-        for (var end = DateTime.UtcNow.AddSeconds(seconds); !done(); await Task.Delay(250))
-            Assert.True(DateTime.UtcNow < end, "timed out");
-    }
-
     [Fact]
     public async Task Session_signs_in_headed_once_then_lists_and_parses_resumes_from_the_profile()
     {
@@ -94,7 +88,7 @@ public class HhTests
         var vm = p.Get<ResumesViewModel>();
 
         await vm.LoadCommand.ExecuteAsync(null);
-        await Until(() => vm.Items.Count == 2 && vm.StatusMessage is null);
+        await TestProgram.Until(() => vm.Items.Count == 2 && vm.StatusMessage is null);
         Assert.Equal(["Backend-разработчик C#", "Тимлид разработки"], vm.Items.Select(r => r.Title));
         Assert.Equal(2, (await p.Api.ListResumesAsync()).Count);
 
@@ -127,7 +121,7 @@ public class HhTests
 
         await p.Host.StartAsync();
         var backend = p.User;
-        await Until(() => backend.History.Count == 2 && backend.Strategies.Single(s => s.Id == onlyNew).SeedCompletedAt is not null, 120);
+        await TestProgram.Until(() => backend.History.Count == 2 && backend.Strategies.Single(s => s.Id == onlyNew).SeedCompletedAt is not null, 120);
         await p.Host.StopAsync();
 
         var history = await p.Api.GetHistoryAsync(strategyId: all);

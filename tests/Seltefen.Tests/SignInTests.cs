@@ -8,11 +8,6 @@ namespace Seltefen.Tests;
 /// <summary>Sign-in, restore, refresh and logout, through the real loopback flow and the stand-ins.</summary>
 public class SignInTests
 {
-    static SignInTests()
-    {
-        Environment.SetEnvironmentVariable("PATH", TestProgram.RepoPath("stubs", "system-browser") + ":" + Environment.GetEnvironmentVariable("PATH"));
-    }
-
     private static async Task<TestProgram> StartAsync(StubServer? signInPages = null)
     {
         var p = await TestProgram.StartAsync(signIn: false);

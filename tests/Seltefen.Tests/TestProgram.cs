@@ -47,6 +47,18 @@ public sealed class TestProgram : IAsyncDisposable
         return program;
     }
 
+    /// <summary>The system browser, for sign-in and payment pages, is its stand-in.</summary>
+    static TestProgram()
+    {
+        Environment.SetEnvironmentVariable("PATH", RepoPath("stubs", "system-browser") + ":" + Environment.GetEnvironmentVariable("PATH"));
+    }
+
+    public static async Task Until(Func<bool> done, int seconds = 60)
+    {
+        for (var end = DateTime.UtcNow.AddSeconds(seconds); !done(); await Task.Delay(250))
+            Assert.True(DateTime.UtcNow < end, "timed out");
+    }
+
     /// <summary>A path in the repository, found upwards from the test binaries.</summary>
     public static string RepoPath(params string[] parts)
     {
